@@ -1,0 +1,10 @@
+namespace MelleZo
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class KeyboardOperationManager
+    {
+       
+    }
+}
