@@ -31,11 +31,11 @@ namespace MelleZo
         /// </summary>
         public IBackTranslator GetBackTranslator(TranslatorID id)
         {
-            if (id.Method == TranslationDicManager.TranslateMethods.tm_Computer)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Computer)
             {
                 return ComputerBackTranslatorBuilder.getInstance().getBackTranslator(id);
             }
-            else if (id.Method == TranslationDicManager.TranslateMethods.tm_Duxbury)
+            else if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Duxbury)
             {
                 return DuxburyBackTranslatorBuilder.getInstance().getBackTranslator(id);
             }
@@ -54,11 +54,11 @@ namespace MelleZo
             TranslatorID tid = TranslationDicManager.getInstance().getFirstTranslatorID();
             if (tid == null)
                 return null;
-            if (tid.Method == TranslationDicManager.TranslateMethods.tm_Computer)
+            if (tid.Method == (byte)TranslationDicManager.TranslateMethods.tm_Computer)
             {
                 return ComputerBackTranslatorBuilder.getInstance().getBackTranslator(tid);
             }
-            else if (tid.Method == TranslationDicManager.TranslateMethods.tm_Duxbury)
+            else if (tid.Method == (byte)TranslationDicManager.TranslateMethods.tm_Duxbury)
             {
                 return DuxburyBackTranslatorBuilder.getInstance().getBackTranslator(tid);
             }

@@ -26,7 +26,7 @@ namespace MelleZo
         /// </summary>
         public IBackTranslator getBackTranslator(TranslatorID id)
         {
-            if (id.Method == TranslationDicManager.TranslateMethods.tm_Computer)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Computer)
             {
                 TranslateMethod method = TranslationDicManager.getInstance().getMethod(TranslationDicManager.TranslateMethods.tm_Computer);
                 if (method == null)
@@ -65,13 +65,13 @@ namespace MelleZo
             {
                 if (table.ID == tableID)
                 {
-                    return new ComputerBackTranslator(new TranslatorID(TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tableID, (byte)tag), table.File1B);
+                    return new ComputerBackTranslator(new TranslatorID((byte)TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tableID, (byte)tag), table.File1B);
                 }
             }
 
             if (tables.Count > 0)
             {
-                return new ComputerBackTranslator(new TranslatorID(TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tables[0].ID, (byte)0)
+                return new ComputerBackTranslator(new TranslatorID((byte)TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tables[0].ID, (byte)0)
                     , tables[0].File1B);
             }
 

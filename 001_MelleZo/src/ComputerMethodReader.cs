@@ -106,7 +106,7 @@ namespace MelleZo
                     addFiles(tables);
                     method = new TranslateMethod(tables);
                     method.Name = Name;
-                    method.ID = TranslationDicManager.TranslateMethods.tm_Computer;
+                    method.ID = (int)TranslationDicManager.TranslateMethods.tm_Computer;
                     return true;
                 }
             }

@@ -25,7 +25,7 @@ namespace MelleZo
         /// </summary>
         public ITranslator getTranslator(TranslatorID id)
         {
-            if (id.Method == TranslationDicManager.TranslateMethods.tm_Computer)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Computer)
             {
                 TranslateMethod method = TranslationDicManager.getInstance().getMethod(TranslationDicManager.TranslateMethods.tm_Computer);
                 if (method == null)
@@ -63,13 +63,13 @@ namespace MelleZo
             {
                 if (table.ID == tableID)
                 {
-                    return new ComputerTranslator(new TranslatorID(TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tableID, (byte)tag), table.File1T);
+                    return new ComputerTranslator(new TranslatorID((byte)TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tableID, (byte)tag), table.File1T);
                 }
             }
 
             if (tables.Count > 0)
             {
-                return new ComputerTranslator(new TranslatorID(TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tables[0].ID, (byte)0)
+                return new ComputerTranslator(new TranslatorID((byte)TranslationDicManager.TranslateMethods.tm_Computer, (ushort)tables[0].ID, (byte)0)
                     , tables[0].File1T);
             }
 

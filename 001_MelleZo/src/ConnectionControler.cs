@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using FCPLibrary;
 
 namespace MelleZo
 {
@@ -219,7 +220,7 @@ namespace MelleZo
         {
             switch (fcp_event.Type)
             {
-                case FCPEvent.EventType.et_PortOpen:
+                case FCPEvent.EventType.et_PortConnected:
                     setState(ConnectionState.CS_PortConnectedNoFCP);
 
                     break;

@@ -219,13 +219,12 @@ namespace MelleZo {
                             startWr = 4;
                         }
                     }
-                    // Drops the terminating 0 and any stripped prefix. Characters are still copied
-                    // from index 0, so when startWr is 4 the last four characters are lost and the
-                    // prefix is kept.
+                    // Drops the terminating 0 and any stripped prefix; characters are copied from
+                    // startWr, just after the prefix.
                     long writeSize = (long)countU16(translated) - 1 - startWr;
                     char[] data2 = new char[writeSize];
                     for ( long i = 0; i < writeSize; i++ ) {
-                        data2[i] = (char)translated[i];
+                        data2[i] = (char)translated[startWr + i];
                     }
                     return data2;
 

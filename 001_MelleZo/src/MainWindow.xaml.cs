@@ -371,7 +371,7 @@ namespace MelleZo
              else if (fcp_event.Type == FCPEvent.EventType.et_StartFCPError)
              {
              }
-             else if (fcp_event.Type == FCPEvent.EventType.et_GetDeviceInfoErr)
+             else if (fcp_event.Type == FCPEvent.EventType.et_GetDeficeInfoError)
              {
                  // Even when the device info cannot be read, the file list is still requested and
                  // the controls are switched to the connected layout. Only the version and serial

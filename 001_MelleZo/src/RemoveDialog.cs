@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
+using FCPLibrary;
 
 
 namespace MelleZo

@@ -29,7 +29,9 @@ namespace FCPLibrary
             et_dpFeedback,
             et_Timing,
             et_GetDeviceInfoOK,
-            et_GetDeficeInfoError
+            et_GetDeficeInfoError,
+            et_PortDetected,
+            et_Aborted
         }
         private int _id;
         string _descriptin;
