@@ -50,6 +50,10 @@ namespace MelleZo
             return _instance;
         }
 
+        /// <summary>
+        /// The library's own events are handed on as they come; progress carries, as its count,
+        /// the actions still queued.
+        /// </summary>
         FCPControler()
         {
             fcpManager.fcpEvent += raise;
@@ -233,9 +237,14 @@ namespace MelleZo
         private InterialFile toInterialFile(FileInf info)
         {
             TranslatorID translatorID = new TranslatorID(info.TranslateId);
+            // A file whose method isn't installed here is still listed, without a name.
+            string name = "";
             IBackTranslator backTranslator = BackTranslatorBuilder.getInstance().GetBackTranslator(translatorID);
-            string name = backTranslator.translateBraille(info.Name);
-            backTranslator.close();
+            if (backTranslator != null)
+            {
+                name = backTranslator.translateBraille(info.Name);
+                backTranslator.close();
+            }
 
             DateTime date = DateTime.ParseExact(Encoding.ASCII.GetString(info.Date), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             return new InterialFile(info.GUID, name, info.Name, translatorID, date, info.Size, info.Status);
