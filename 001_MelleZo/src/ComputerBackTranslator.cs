@@ -26,8 +26,8 @@ namespace MelleZo
                 brToChar.Clear();
                 string readstr;
 
-                // If parsing throws, the reader is never closed.
-                StreamReader reader = new StreamReader(path);
+                // The reader is disposed on leaving the try, even when parsing throws.
+                using StreamReader reader = new StreamReader(path);
 
                 while ((readstr = reader.ReadLine()) != null)
                 {
@@ -127,9 +127,7 @@ namespace MelleZo
 
             if (inBuffer.Length == 0)
             {
-                // The stream from File.Create is not disposed, so the empty file stays open until
-                // it is collected.
-                File.Create(PathManager.interialFile(file.getGuid()));
+                File.Create(PathManager.interialFile(file.getGuid())).Close();
                 return true;
             }
 

@@ -25,7 +25,7 @@ namespace MelleZo
                 charToBr.Clear();
                 string readstr;
 
-                StreamReader reader = new StreamReader(path);
+                using StreamReader reader = new StreamReader(path);
 
                 while ((readstr = reader.ReadLine()) != null)
                 {

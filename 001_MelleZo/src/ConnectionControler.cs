@@ -108,7 +108,7 @@ namespace MelleZo
                 currentState = newState;
             }
 
-            if (oldState != currentState)
+            if (oldState != newState)
             {
                 // Leaving Ready reports false even when the new state is a closing state.
                 if (oldState == ConnectionState.CS_FCPReady)
@@ -123,7 +123,7 @@ namespace MelleZo
                         FCPControler.getInstance()?.log("CCN", 1, e);
                     }
                 }
-                else if (currentState == ConnectionState.CS_FCPReady)
+                else if (newState == ConnectionState.CS_FCPReady)
                 {
                     try
                     {
@@ -184,6 +184,7 @@ namespace MelleZo
 
             if (port.Length > 0)
             {
+                setState(ConnectionState.CS_PortConnecting);
                 FCPControler.getInstance().openPort(port);
                 return true;
             }
@@ -356,10 +357,11 @@ namespace MelleZo
                     if (manualyConnectionProcess)
                     {
                         // Opens the port the caller asked for, which may differ from the port that
-                        // was found.
+                        // was found. The state is set first, so the port's own event can't be
+                        // overwritten by it.
+                        setState(ConnectionState.CS_PortConnecting);
                         FCPControler.getInstance().openPort(portToConnect);
                         manualyConnectionProcess = false;
-                        setState(ConnectionState.CS_PortConnecting);
                         timeCount = 0;
                         numberOfTrials = 0;
 
@@ -386,15 +388,15 @@ namespace MelleZo
                     if (manualyClosingProcess)
                     {
                         numberOfTrials = 0;
-                        FCPControler.getInstance().closePort();
                         setState(ConnectionState.CS_PortClosing);
+                        FCPControler.getInstance().closePort();
                         manualyClosingProcess = false;
                     }
                     else
                     {
+                        setState(ConnectionState.CS_FCPConnection);
                         FCPControler.getInstance().startFCP();
 
-                        setState(ConnectionState.CS_FCPConnection);
                         timeCount = 0;
                     }
                 }
@@ -471,7 +473,6 @@ namespace MelleZo
                 {
                     if (checkPort())
                     {
-                        setState(ConnectionState.CS_PortConnecting);
                         timeCount = 0;
                         numberOfTrials = 0;
 
@@ -490,18 +491,18 @@ namespace MelleZo
                 }
                 else if (currentState == ConnectionState.CS_PortConnectedNoFCP)
                 {
+                    setState(ConnectionState.CS_FCPConnection);
                     FCPControler.getInstance().startFCP();
 
                     numberOfTrials++;
 
-                    // After more than 20 start attempts the port is closed, but the state still
-                    // moves to FCPConnection below.
+                    // After more than 20 start attempts the port is closed; the state has already
+                    // moved to FCPConnection above, so the port's event then takes it on.
                     if(numberOfTrials > 20)
                     {
                         FCPControler.getInstance().closePort();
                     }
 
-                    setState(ConnectionState.CS_FCPConnection);
                     timeCount = 0;
                 }
                 else if (currentState == ConnectionState.CS_FCPConnection)

@@ -60,8 +60,8 @@ namespace MelleZo {
             this.table = table;
             this.scan = scan;
             this.chitab = chitab;
-            // A non-zero result leaves opened false. close then skips BRLTRN_Destroy, but later
-            // translations still use the unset handle.
+            // A non-zero result leaves opened false. close then skips BRLTRN_Destroy, and no
+            // translation uses the unset handle: translateFile fails and text comes out empty.
             if ( DuxburyLib.BRLTRN_CreateW(PathManager.DuxburyTable(table), PathManager.DuxburyTable(scan), ref handle, "", PathManager.DuxburyTable(chitab)) != 0 )
                 return;
             opened = true;
@@ -74,7 +74,7 @@ namespace MelleZo {
         }
 
         public bool translateFile(InterialFile file) {
-            if ( !file.checkIfTranslatedExist() ) {
+            if ( !opened || !file.checkIfTranslatedExist() ) {
                 return false;
             }
 
@@ -118,10 +118,9 @@ namespace MelleZo {
                             char[] written = backTranslator(beginIndex, lastBrk, data);
                             swrf.Write(written, 0, written.Length);
                             beginIndex = lastBrk + 1;
-                            // Rewinds to just after the break. index++ at the bottom then advances
-                            // past beginIndex, so the byte at beginIndex is never checked for 0xFF
-                            // or 0x00 itself.
-                            index = beginIndex;
+                            // Rewinds to the break. index++ at the bottom then moves to beginIndex,
+                            // so that byte is checked for 0xFF or 0x00 like any other.
+                            index = lastBrk;
                             lineSize = 0;
                             lineBreakIndex.Clear();
 
@@ -130,9 +129,10 @@ namespace MelleZo {
                             char[] written = backTranslator(beginIndex, index - 1, data);
                             swrf.Write(written, 0, written.Length);
                             lineBreakIndex.Clear();
-                            // The byte at index is skipped rather than translated when a chunk
-                            // without breaks is cut.
-                            beginIndex = index + 1;
+                            // The byte at index starts the next chunk; index++ at the bottom
+                            // brings it back to be checked.
+                            beginIndex = index;
+                            index--;
                             lineSize = 0;
                         }
                     } else {
@@ -188,7 +188,7 @@ namespace MelleZo {
 
         private char[] backTranslator(long indexBeg, long indexEnd, byte[] braille) {
             long size = indexEnd - indexBeg + 1;
-            if ( size > 0 ) {
+            if ( opened && size > 0 ) {
                 UInt16[] data;
                 long startIndex = 0;
                 if ( grade1 ) {
@@ -207,11 +207,11 @@ namespace MelleZo {
                 for ( long i = 0; i < size; i++ )
                     data[startIndex + i] = brToUint16(braille[indexBeg + i]);
                 data[startIndex + size] = 0x00;
-                // The output buffer is 20 times the input length. Its length is cast to UInt16 for
-                // the call, so inputs beyond 3276 units wrap the stated size.
+                // The output buffer is 20 times the input length. The size stated to the call is
+                // capped at UInt16's largest value, so longer inputs don't wrap it.
                 UInt16[] translated = new UInt16[data.Length * 20];
                 UInt16 cells = 0;
-                int resultRaw = DuxburyLib.BRLTRN_TranslateString(handle, data, translated, (UInt16)translated.Length, 0, ref cells);
+                int resultRaw = DuxburyLib.BRLTRN_TranslateString(handle, data, translated, (UInt16)Math.Min(translated.Length, UInt16.MaxValue), 0, ref cells);
                 if ( resultRaw == 0 ) {
                     long startWr = 0;
                     if ( grade1 ) {
@@ -230,7 +230,8 @@ namespace MelleZo {
 
                 }
             }
-            // A failed translation or an empty range gives an empty array, not an error.
+            // A failed translation, an unopened table or an empty range gives an empty array, not
+            // an error.
             return new char[0];
         }
     }

@@ -160,11 +160,11 @@ namespace MelleZo {
         }
 
         public List<InterialFile> getFileList() {
-            SQLiteConnection cnn = new SQLiteConnection("Data Source=" + PathManager.dbPath(dbName) + ";Version=3;");
+            using SQLiteConnection cnn = new SQLiteConnection("Data Source=" + PathManager.dbPath(dbName) + ";Version=3;");
             cnn.Open();
 
-            SQLiteCommand command = new SQLiteCommand("select * from fileList", cnn);
-            SQLiteDataReader rs = command.ExecuteReader();
+            using SQLiteCommand command = new SQLiteCommand("select * from fileList", cnn);
+            using SQLiteDataReader rs = command.ExecuteReader();
             List<InterialFile> tmp = new List<InterialFile>();
 
             // Rows whose files no longer exist on disk are skipped but are not deleted from the

@@ -97,8 +97,8 @@ namespace MelleZo
             this.scan = scan;
             this.chitab = chitab;
 
-            // A nonzero return means the library did not open the tables; opened stays false and
-            // the handle is never destroyed.
+            // A nonzero return means the library did not open the tables; opened stays false, the
+            // handle is never used or destroyed, and translateFile fails.
             if (DuxburyLib.BRLTRN_CreateW(PathManager.DuxburyTable(table), PathManager.DuxburyTable(scan), ref handle, "", PathManager.DuxburyTable(chitab)) != 0)
             {
                 return;
@@ -179,7 +179,7 @@ namespace MelleZo
         {
             ushort[] data = strToU16(line);
 
-            if (data.Length > 0)
+            if (opened && data.Length > 0)
             {
                 // Output is sized at three times the input, assuming translation never expands a
                 // line more than that.
@@ -209,8 +209,8 @@ namespace MelleZo
                 }
             }
 
-            // A failed translation yields no bytes, so that line is silently left out of the
-            // output.
+            // A failed translation or an unopened table yields no bytes, so that line is left out
+            // of the output.
             return new byte[0];
         }
 
@@ -291,7 +291,7 @@ namespace MelleZo
         /// </summary>
         public bool translateFile(InterialFile file)
         {
-            if (file.checkIfExist() == false)
+            if (!opened || file.checkIfExist() == false)
             {
                 return false;
             }

@@ -359,9 +359,8 @@ namespace MelleZo
         }
 
         /// <summary>
-        /// Runs an action only after it has waited one 10 ms pass at the head of the queue, so that
-        /// a caller which sets its own state right after queuing (ConnectionControler) has done so
-        /// before the action's event arrives.
+        /// Polls the queue every 10 ms. An action is run after one pass at the head of the queue,
+        /// unless abort has dropped it meanwhile.
         /// </summary>
         private void threadFunction()
         {

@@ -934,16 +934,15 @@ namespace MelleZo
                     foreach (InterialFile itm in SelItemBIList)
                     {
                         if (FileManager.getInstance().isGuidOnList(itm))
-                            System.Windows.MessageBox.Show("File " + SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name + " with this ID already exists!", "Copy to PC", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                            System.Windows.MessageBox.Show("File " + itm.Name + " with this ID already exists!", "Copy to PC", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                         else if (FileManager.getInstance().checkFileNameExist(itm.Name.ToString()))
-                            System.Windows.MessageBox.Show("File " + SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name + " already exists!", "File exist", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                            System.Windows.MessageBox.Show("File " + itm.Name + " already exists!", "File exist", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                     }
 
-                    // A file whose id already exists but whose name is new passes this test and is
-                    // still downloaded, because only the name is checked here.
+                    // Only a file whose name and id are both new is downloaded.
                     foreach (InterialFile itm in SelItemBIList)
                     {
-                        if (!FileManager.getInstance().checkFileNameExist(itm.Name.ToString()))
+                        if (!FileManager.getInstance().checkFileNameExist(itm.Name.ToString()) && !FileManager.getInstance().isGuidOnList(itm))
                         {
                             sizebilist = 1;
                             this.Dispatcher.BeginInvoke(new Action(() => { CopyDialog.HowManyToSent = sizebilist; }));
@@ -1140,12 +1139,12 @@ namespace MelleZo
         }
 
         /// <summary>
-        /// Toggles the highlighted row in the marked set. Rows are matched by Name, so two files
-        /// that share a name count as one mark.
+        /// Toggles the highlighted row in the marked set; with no highlighted row it does nothing.
+        /// Rows are matched by Name, so two files that share a name count as one mark.
         /// </summary>
         private void SelectItems(object sender, RoutedEventArgs e)
         {
-            if (currentcolumn == 1)
+            if (currentcolumn == 1 && Listview_PCFile.SelectedItem != null)
             {
                 ListViewItem slect = Listview_PCFile.ItemContainerGenerator.ContainerFromItem(Listview_PCFile.SelectedItem) as ListViewItem;
                 SingleSelectedItem.getInstance().SelectedItem(Listview_PCFile);
@@ -1164,7 +1163,7 @@ namespace MelleZo
             }
 
 
-            if (currentcolumn == 2)
+            if (currentcolumn == 2 && Listview_BIFile.SelectedItem != null)
             {
                 ListViewItem slect = Listview_BIFile.ItemContainerGenerator.ContainerFromItem(Listview_BIFile.SelectedItem) as ListViewItem;
                 InterialFile Element_deselect = SelItemBIList.Find(itm => itm.Name == SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name);

@@ -36,18 +36,18 @@ namespace MelleZo
                     try
                     {
                         // ContainerFromIndex returns null for a row that has no generated
-                        // container yet.
+                        // container yet; that row stays unlabelled and the next is taken.
                         ListViewItem currentditem = listview.ItemContainerGenerator.ContainerFromIndex(number) as ListViewItem;
                         // Every "." in the name and extension becomes a space. Size and date are
                         // appended with no separator between them.
                         String hearstring = "Selected " + file.Name.Replace(".", " ") + file.Extension.Replace(".", " ") + file.FileSize + file.ModificationDate;
                         AutomationProperties.SetName(currentditem, hearstring);
-                        number++;
                     }
                     catch
                     {
 
                     }
+                    number++;
                 }
             }
             if(currentcolumn == 2)
@@ -61,12 +61,12 @@ namespace MelleZo
                         ListViewItem currentditem = listview.ItemContainerGenerator.ContainerFromIndex(number) as ListViewItem;
                         String hearstring = "Selected " + file.Name.Replace(".", " ") + file.Extension.Replace(".", " ") + file.FileSize + file.ModificationDate;
                         AutomationProperties.SetName(currentditem, hearstring);
-                        number++;
                     }
                     catch
                     {
 
                     }
+                    number++;
                 }
 
             }
@@ -86,12 +86,12 @@ namespace MelleZo
                         ListViewItem currentditem = listview.ItemContainerGenerator.ContainerFromIndex(number) as ListViewItem;
                         String hearstring = file.Name.Replace(".", " ") + file.Extension.Replace(".", " ") + file.FileSize + file.ModificationDate;
                         AutomationProperties.SetName(currentditem, hearstring);
-                        number++;
                     }
                     catch
                     {
 
                     }
+                    number++;
                 }
             }
             if (currentcolumn == 2)
@@ -105,12 +105,12 @@ namespace MelleZo
                         ListViewItem currentditem = listview.ItemContainerGenerator.ContainerFromIndex(number) as ListViewItem;
                         String hearstring = file.Name.Replace(".", " ") + file.Extension.Replace(".", " ") + file.FileSize + file.ModificationDate;
                         AutomationProperties.SetName(currentditem, hearstring);
-                        number++;
                     }
                     catch
                     {
 
                     }
+                    number++;
                 }
 
             }

@@ -419,13 +419,10 @@ namespace FCPLibrary
                 // Bytes before the closing '}' are dropped one at a time, and the '}' itself is
                 // dropped as well. A packet id of 1 marks the last packet and completes the
                 // command; any other id requests the next packet.
-                for (int i = 0; i < dataList.Count; i++)
+                while (dataList.Count > 0)
                 {
-                    if (dataList[i] == '}')
+                    if (dataList[0] == '}')
                     {
-                        // Only index 0 is ever removed while i keeps increasing, so the scan
-                        // passes over part of the buffer. The '}' is found only when i reaches it
-                        // in the shifted list.
                         dataList.RemoveAt(0);
                         subState = 0; //Wracamy do procesowania pakietów znaków
                         if (pckId == 1)
@@ -503,9 +500,9 @@ namespace FCPLibrary
             }
             else if (subState == 2)
             {
-                for (int i = 0; i < dataList.Count; i++)
+                while (dataList.Count > 0)
                 {
-                    if (dataList[i] == '}')
+                    if (dataList[0] == '}')
                     {
                         dataList.RemoveAt(0);
                         subState = 0; //Wracamy do procesowania pakietów znaków
@@ -568,9 +565,9 @@ namespace FCPLibrary
             }
             else if (subState == 2)
             {
-                for (int i = 0; i < dataList.Count; i++)
+                while (dataList.Count > 0)
                 {
-                    if (dataList[i] == '}')
+                    if (dataList[0] == '}')
                     {
                         dataList.RemoveAt(0);
                         subState = 0; //Wracamy do procesowania pakietów znaków
@@ -661,9 +658,9 @@ namespace FCPLibrary
             }
             else if (subState == 2)
             {
-                for (int i = 0; i < dataList.Count; i++)
+                while (dataList.Count > 0)
                 {
-                    if (dataList[i] == '}')
+                    if (dataList[0] == '}')
                     {
                         dataList.RemoveAt(0);
                         subState = 0; //Wracamy do procesowania pakietów znaków
@@ -1331,7 +1328,7 @@ namespace FCPLibrary
                             // character is dropped.
                             for (int i = 0; i < processFileNameIndex; i+=2)
                             {
-                                if(i+1<processFileName.Length)
+                                if(i+1<processFileNameIndex)
                                 {
                                     byte c = toHex(processFileName[i], processFileName[i + 1]);
                                     nameConverted.Add(c);

@@ -411,13 +411,14 @@ namespace FCPLibrary
         public int SetFile(FileInf fileInfo, byte[] fileContent, int wait = Minute)
         {
             FileContent content = new FileContent(fileContent);
-            dataProcessor.setFileToSend(content);
 
 
             int status = 0;
             bool forceWait = false;
             if (stateClass.setAction(new CommandState(CommandState.Commad.SETFIL), true))
             {
+                // Handed over only once this upload holds the slot, so a running one keeps its own.
+                dataProcessor.setFileToSend(content);
                 dataSender.sendSETFIL(fileInfo, fileContent.Length);
             }
             else

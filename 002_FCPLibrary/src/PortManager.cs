@@ -239,12 +239,12 @@ namespace FCPLibrary
 
 				if (bytes > 0)
 				{
-					// Sized from BytesToRead, so a single read delivers everything that arrived
-					// since the last pass.
+					// Sized from BytesToRead; only the bytes the read returns are passed on, none
+					// when it fails.
 					Byte[] inBuffer = new Byte[bytes];
 					try
 					{
-						port.Read(inBuffer, 0, bytes);
+						bytes = port.Read(inBuffer, 0, bytes);
 					}
 					catch (Exception)
 					{
@@ -255,6 +255,7 @@ namespace FCPLibrary
 						{
 						}
 					}
+					Array.Resize(ref inBuffer, bytes);
 					StringBuilder sb = new StringBuilder();
 					sb.Append("Rcv: ");
 					for(int i=0; i < inBuffer.Length; i++ )

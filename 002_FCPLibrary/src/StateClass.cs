@@ -172,9 +172,9 @@ namespace FCPLibrary
 
 				if (readActionResult(ref error))
 				{
+					// readActionResult has freed the slot; another command may hold it by now.
 					got = true;
 					res = true;
-					state.commad = CommandState.Commad.NONE;
 				}
 				else
 				{
@@ -282,9 +282,9 @@ namespace FCPLibrary
 
 				if (readActionResult(ref error))
 				{
+					// readActionResult has freed the slot; another command may hold it by now.
 					got = true;
 					res = true;
-					state.commad = CommandState.Commad.NONE;
 				}
 				else
 				{
@@ -399,9 +399,9 @@ namespace FCPLibrary
 
 				if (readActionResult(ref error))
 				{
+					// readActionResult has freed the slot; another command may hold it by now.
 					got = true;
 					res = true;
-					state.commad = CommandState.Commad.NONE;
 				}
 				else
 				{

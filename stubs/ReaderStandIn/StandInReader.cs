@@ -60,6 +60,9 @@ namespace ReaderStandIn
         /// <summary>Largest payload of one NXTPKA packet.</summary>
         public int PacketSize { get; set; } = 256;
 
+        /// <summary>Bytes sent between an NXTPKA packet's payload and its closing '}'.</summary>
+        public string PaddingBeforeBrace { get; set; } = "";
+
         /// <summary>While set, what the PC sends is read and never answered.</summary>
         public bool Silent { get; set; }
 
@@ -327,7 +330,7 @@ namespace ReaderStandIn
                 bool last = pos + length >= data.Length;
                 List<byte> packet = new List<byte>(Encoding.Latin1.GetBytes("{fNXTPKA " + (last ? "01" : "00") + " " + length.ToString("X4") + " "));
                 packet.AddRange(new ArraySegment<byte>(data, pos, length));
-                packet.Add((byte)'}');
+                packet.AddRange(Encoding.Latin1.GetBytes(PaddingBeforeBrace + "}"));
                 packets.Enqueue(packet.ToArray());
                 pos += length;
             } while (pos < data.Length);

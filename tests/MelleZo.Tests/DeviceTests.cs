@@ -83,7 +83,7 @@ namespace MelleZo.Tests
             using (StandInReader reader = new StandInReader(1, 0, 0, "SN1"))
             {
                 program.Connect(reader);
-                InterialFile file = FileManager.getInstance().addNewFile(ProgramFixture.SourceFile("Upload.txt", new string('a', 5000)), TranslationDicManager.DefaultID);
+                InterialFile file = FileManager.getInstance().addNewFile(ProgramFixture.SourceFile("Upload.txt", new string('a', 50000)), TranslationDicManager.DefaultID);
                 int progress = 0;
                 FCPControler.ProcessDel onProgress = (index, size, count) => Interlocked.Increment(ref progress);
                 FCPControler.getInstance().UploadProcessEvent += onProgress;
@@ -92,6 +92,8 @@ namespace MelleZo.Tests
                 program.WaitFor(FCPEvent.EventType.et_UploadFileOK);
                 FCPControler.getInstance().UploadProcessEvent -= onProgress;
 
+                // The last chunk is reported sent before the reader has taken it.
+                ProgramFixture.WaitFor(() => reader.Files.Any(f => f.Guid == file.getGuid()));
                 HeldFile stored = reader.Files.Single(f => f.Guid == file.getGuid());
                 Assert.Equal(File.ReadAllBytes(PathManager.translatedFile(file.getGuid())), stored.Content);
                 Assert.Equal(file.getTranslatedNameArray(), stored.Name);

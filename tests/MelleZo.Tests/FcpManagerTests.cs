@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using FCPLibrary;
 using ReaderStandIn;
 using Xunit;
@@ -24,6 +26,26 @@ namespace MelleZo.Tests
             file.Name = Encoding.ASCII.GetBytes(name);
             file.Content = new byte[] { 1, 2, 3 };
             return file;
+        }
+
+        private static FileInf record(char guidDigit)
+        {
+            FileInf info = new FileInf();
+            info.GUID = Encoding.ASCII.GetBytes(new string(guidDigit, 32));
+            info.Date = Encoding.ASCII.GetBytes("2030-12-31 23:59:58");
+            info.Status = 1;
+            info.TranslateId = 0x01000001;
+            info.Name = Encoding.ASCII.GetBytes("up");
+            info.NameSize = 2;
+            return info;
+        }
+
+        /// <summary>A call that must end well before its own wait would.</summary>
+        private static int within(Func<int> call)
+        {
+            Task<int> task = Task.Run(call);
+            Assert.True(task.Wait(10000), "no answer");
+            return task.Result;
         }
 
         private static FCPManager open(StandInReader reader)
@@ -103,6 +125,55 @@ namespace MelleZo.Tests
                     Assert.Equal(0x01000001u, list[1].TranslateId);
                 }
                 Assert.Equal(3u, longList[1].Size);
+                manager.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void PacketsPaddedBeforeTheBrace_ReadWhole()
+        {
+            using (StandInReader reader = new StandInReader(1, 0, 0, "SN1"))
+            {
+                reader.PacketSize = 50;
+                reader.PaddingBeforeBrace = "  ";
+                HeldFile file = held("e", "padded");
+                file.Content = Enumerable.Range(0, 120).Select(i => (byte)i).ToArray();
+                reader.Add(file);
+                FCPManager manager = open(reader);
+
+                List<FileInf> shortList = null;
+                List<FileInf> longList = null;
+                byte[] content = null;
+                Assert.Equal(0, within(() => manager.GetFileList(out shortList)));
+                Assert.Equal(0, within(() => manager.GetFileLongList(out longList)));
+                Assert.Equal(0, within(() => manager.GetFile(Encoding.ASCII.GetBytes(file.Guid), out content)));
+
+                Assert.Equal("padded", Encoding.ASCII.GetString(shortList.Single().Name));
+                Assert.Equal("padded", Encoding.ASCII.GetString(longList.Single().Name));
+                Assert.Equal(file.Content, content);
+                manager.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void SetFileDuringAnotherUpload_WaitsItsTurn()
+        {
+            using (StandInReader reader = new StandInReader(1, 0, 0, "SN1"))
+            {
+                FCPManager manager = open(reader);
+                byte[] first = Enumerable.Repeat((byte)1, 20000).ToArray();
+                byte[] second = Enumerable.Repeat((byte)2, 20000).ToArray();
+                ManualResetEventSlim running = new ManualResetEventSlim();
+                manager.UploadProcessContEvent += (index, size) => running.Set();
+
+                Task<int> upload = Task.Run(() => manager.SetFile(record('f'), first));
+                Assert.True(running.Wait(10000));
+                Assert.Equal(0, within(() => manager.SetFile(record('g'), second)));
+
+                Assert.Equal(0, upload.Result);
+                ProgramFixture.WaitFor(() => reader.Files.Count == 2);
+                Assert.Equal(first, reader.Files.Single(f => f.Guid == new string('f', 32)).Content);
+                Assert.Equal(second, reader.Files.Single(f => f.Guid == new string('g', 32)).Content);
                 manager.CloseConnection();
             }
         }

@@ -48,6 +48,39 @@ namespace MelleZo.Tests
         }
 
         [Fact]
+        public void DeviceFile_LongChunksComeBackWhole()
+        {
+            byte[] cutAtBlankBeforeLineEnd = Enumerable.Repeat((byte)1, 4999).Concat(new byte[] { 0, 0xFF, 1, 1 }).ToArray();
+            (byte[] braille, string text)[] cases =
+            {
+                (Enumerable.Repeat((byte)1, 3300).ToArray(), new string('a', 3300)),
+                (Enumerable.Repeat((byte)1, 6000).ToArray(), new string('a', 6000)),
+                (cutAtBlankBeforeLineEnd, new string('a', 4999) + " \r\naa"),
+            };
+
+            foreach ((byte[] braille, string text) in cases)
+            {
+                InterialFile file = PcLibraryTests.DeviceFile("long" + text.Length + ".txt", new TranslatorID(2, 1, 0), braille);
+                FileManager.getInstance().addDeviceFile(file);
+
+                Assert.Equal(text, File.ReadAllText(PathManager.interialFile(file.getGuid())));
+            }
+        }
+
+        [Fact]
+        public void TableNotLoaded_TranslateFileFailsAndKeepsTheFiles()
+        {
+            InterialFile file = FileManager.getInstance().addNewFile(ProgramFixture.SourceFile("kept.txt", "kept"), new TranslatorID(2, 1, 0));
+            byte[] braille = File.ReadAllBytes(PathManager.translatedFile(file.getGuid()));
+
+            Assert.False(new DBTranslator(new TranslatorID(2, 1, 0), "none.txt", "none.txt", "none.txt", 0, 0).translateFile(file));
+            Assert.False(new DBBackTranslator(new TranslatorID(2, 1, 0), "none.txt", "none.txt", "none.txt", 0, 0).translateFile(file));
+
+            Assert.Equal(braille, File.ReadAllBytes(PathManager.translatedFile(file.getGuid())));
+            Assert.Equal("kept", File.ReadAllText(PathManager.interialFile(file.getGuid())));
+        }
+
+        [Fact]
         public void GradeOne_RoundTripsWithoutPrefixOrLoss()
         {
             InterialFile opened = FileManager.getInstance().addNewFile(ProgramFixture.SourceFile("g1.txt", "first line\r\nsecond"), new TranslatorID(2, 2, 0));
