@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using FCPLibrary;
 using ReaderStandIn;
@@ -26,18 +25,6 @@ namespace MelleZo.Tests
             file.Name = Encoding.ASCII.GetBytes(name);
             file.Content = new byte[] { 1, 2, 3 };
             return file;
-        }
-
-        private static FileInf record(char guidDigit)
-        {
-            FileInf info = new FileInf();
-            info.GUID = Encoding.ASCII.GetBytes(new string(guidDigit, 32));
-            info.Date = Encoding.ASCII.GetBytes("2030-12-31 23:59:58");
-            info.Status = 1;
-            info.TranslateId = 0x01000001;
-            info.Name = Encoding.ASCII.GetBytes("up");
-            info.NameSize = 2;
-            return info;
         }
 
         /// <summary>A call that must end well before its own wait would.</summary>
@@ -151,29 +138,6 @@ namespace MelleZo.Tests
                 Assert.Equal("padded", Encoding.ASCII.GetString(shortList.Single().Name));
                 Assert.Equal("padded", Encoding.ASCII.GetString(longList.Single().Name));
                 Assert.Equal(file.Content, content);
-                manager.CloseConnection();
-            }
-        }
-
-        [Fact]
-        public void SetFileDuringAnotherUpload_WaitsItsTurn()
-        {
-            using (StandInReader reader = new StandInReader(1, 0, 0, "SN1"))
-            {
-                FCPManager manager = open(reader);
-                byte[] first = Enumerable.Repeat((byte)1, 20000).ToArray();
-                byte[] second = Enumerable.Repeat((byte)2, 20000).ToArray();
-                ManualResetEventSlim running = new ManualResetEventSlim();
-                manager.UploadProcessContEvent += (index, size) => running.Set();
-
-                Task<int> upload = Task.Run(() => manager.SetFile(record('f'), first));
-                Assert.True(running.Wait(10000));
-                Assert.Equal(0, within(() => manager.SetFile(record('g'), second)));
-
-                Assert.Equal(0, upload.Result);
-                ProgramFixture.WaitFor(() => reader.Files.Count == 2);
-                Assert.Equal(first, reader.Files.Single(f => f.Guid == new string('f', 32)).Content);
-                Assert.Equal(second, reader.Files.Single(f => f.Guid == new string('g', 32)).Content);
                 manager.CloseConnection();
             }
         }

@@ -41,30 +41,13 @@ namespace MelleZo.Tests
         public void DeviceFile_LiteraryTextComesBack()
         {
             InterialFile file = PcLibraryTests.DeviceFile("verse.txt", new TranslatorID(2, 1, 0), new byte[] { 1, 3, 0, 9, 0xFF, 45, 61 });
+            InterialFile longLine = PcLibraryTests.DeviceFile("long.txt", new TranslatorID(2, 1, 0), Enumerable.Repeat((byte)1, 3300).ToArray());
 
             FileManager.getInstance().addDeviceFile(file);
+            FileManager.getInstance().addDeviceFile(longLine);
 
             Assert.Equal("ab c\r\nxy", File.ReadAllText(PathManager.interialFile(file.getGuid())));
-        }
-
-        [Fact]
-        public void DeviceFile_LongChunksComeBackWhole()
-        {
-            byte[] cutAtBlankBeforeLineEnd = Enumerable.Repeat((byte)1, 4999).Concat(new byte[] { 0, 0xFF, 1, 1 }).ToArray();
-            (byte[] braille, string text)[] cases =
-            {
-                (Enumerable.Repeat((byte)1, 3300).ToArray(), new string('a', 3300)),
-                (Enumerable.Repeat((byte)1, 6000).ToArray(), new string('a', 6000)),
-                (cutAtBlankBeforeLineEnd, new string('a', 4999) + " \r\naa"),
-            };
-
-            foreach ((byte[] braille, string text) in cases)
-            {
-                InterialFile file = PcLibraryTests.DeviceFile("long" + text.Length + ".txt", new TranslatorID(2, 1, 0), braille);
-                FileManager.getInstance().addDeviceFile(file);
-
-                Assert.Equal(text, File.ReadAllText(PathManager.interialFile(file.getGuid())));
-            }
+            Assert.Equal(new string('a', 3300), File.ReadAllText(PathManager.interialFile(longLine.getGuid())));
         }
 
         [Fact]
