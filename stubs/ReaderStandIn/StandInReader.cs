@@ -1,6 +1,6 @@
 // STAND-IN for the braille reader, a device these machines lack. It is not the device: it opens a
 // pseudo-terminal pair, gives the terminal side's path to open as the serial port, and answers
-// 002_FCPLibrary's protocol (shared/reader-protocol.md) from the files it holds in memory.
+// FCPLibrary's protocol (shared/reader-protocol.md) from the files it holds in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

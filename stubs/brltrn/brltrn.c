@@ -1,6 +1,6 @@
 /*
  * STAND-IN for brltrn.dll, the native braille translation library of a commercial product that
- * can't be had here. It exports only the three functions that 001_MelleZo's DuxburyLib calls. A
+ * can't be had here. It exports only the three functions that MelleZo's DuxburyLib calls. A
  * translation table is a plain text file, a line per mapping of two hex code units ("41 61"); a
  * line that doesn't read so is skipped. A unit without a line passes unchanged.
  */

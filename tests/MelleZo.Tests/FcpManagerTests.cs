@@ -11,7 +11,7 @@ using Xunit;
 namespace MelleZo.Tests
 {
     /// <summary>
-    /// 002_FCPLibrary's own calls, through FCPManager and the stand-in reader.
+    /// FCPLibrary's own calls, through FCPManager and the stand-in reader.
     /// </summary>
     public class FcpManagerTests
     {
