@@ -1192,7 +1192,7 @@ namespace FCPLibrary
                         // A fixed record head is parsed only once at least 70 bytes are buffered;
                         // with fewer, the loop ends and the bytes wait in filRecord for the next
                         // packet.
-                        if (filRecord.Count >= 70)
+                        if (filRecord.Count >= FileInf.DH_Size)
                         {
                             file = new FileInf();
                             int removeCount = file.setFromByte(filRecord);
@@ -1277,7 +1277,7 @@ namespace FCPLibrary
                     {
                         // The long record head needs 79 bytes instead of 70; below that the loop
                         // stops and waits for more data.
-                        if (filRecord.Count >= 79)
+                        if (filRecord.Count >= FileInf.DL_Size)
                         {
                             file = new FileInf();
                             int removeCount = file.setFromByteLong(filRecord);

@@ -7,8 +7,8 @@ namespace MelleZo
         /// 1073741824 bytes is 1 GiB; the warning limit is 5 GiB and the blocking limit is 6 GiB.
         /// </summary>
         private const long oneGB = 1073741824;
-        private long warninglimit = 5368709120;
-        private long blockoperationlimit = 6442450944;
+        private long warninglimit = 5 * oneGB;
+        private long blockoperationlimit = 6 * oneGB;
 
         public static CheckMemorySpaceInDevice getInstance()
         {

@@ -23,7 +23,7 @@ namespace MelleZo
 
         public IBackTranslator getBackTranslator(TranslatorID id)
         {
-            if (id.Method == 2)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Duxbury)
             {
                 TranslateMethod dux = TranslationDicManager.getInstance().getMethod(TranslationDicManager.TranslateMethods.tm_Duxbury);
 

@@ -185,8 +185,7 @@ namespace MelleZo
                 {
                     this.method = new TranslateMethod(list);
                     method.Name = Name;
-                    // Method ID 2 matches the id.Method == 2 check in both builders.
-                    method.ID = 0x02;
+                    method.ID = (int)TranslationDicManager.TranslateMethods.tm_Duxbury;
 
                     testFiles(list);
 

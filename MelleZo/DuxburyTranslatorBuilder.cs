@@ -24,7 +24,7 @@ namespace MelleZo
 
         public ITranslator getTranslator(TranslatorID id)
         {
-            if (id.Method == 2)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Duxbury)
             {
                 TranslateMethod dux = TranslationDicManager.getInstance().getMethod(TranslationDicManager.TranslateMethods.tm_Duxbury);
 

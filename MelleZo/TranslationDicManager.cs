@@ -16,7 +16,7 @@ namespace MelleZo
         /// <summary>
         /// Starts as method 1, table 1, tag 0. TranslateMode replaces it when OK is pressed.
         /// </summary>
-        private static TranslatorID defaultID = new TranslatorID(1, 1, 0);
+        private static TranslatorID defaultID = new TranslatorID((byte)TranslateMethods.tm_Computer, 1, 0);
         private List<TranslateMethod> methods = new List<TranslateMethod>();
 
         private TranslationDicManager() {

@@ -28,11 +28,11 @@ namespace MelleZo
         /// </summary>
         public ITranslator getTranslator(TranslatorID id)
         {
-            if (id.Method == 1)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Computer)
             {
                 return ComputerTranslatorBuilder.getInstance().getTranslator(id);
             }
-            else if (id.Method == 2)
+            else if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Duxbury)
             {
                 return DuxburyTranslatorBuilder.getInstance().getTranslator(id);
             }
@@ -46,11 +46,11 @@ namespace MelleZo
             {
                 return null;
             }
-            if (id.Method == 1)
+            if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Computer)
             {
                 return ComputerTranslatorBuilder.getInstance().getTranslator(id);
             }
-            else if (id.Method == 2)
+            else if (id.Method == (byte)TranslationDicManager.TranslateMethods.tm_Duxbury)
             {
                 return DuxburyTranslatorBuilder.getInstance().getTranslator(id);
             }
