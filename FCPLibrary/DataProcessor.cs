@@ -717,7 +717,7 @@ namespace FCPLibrary
             dataList.AddRange(data);
             stateClass.actionPerformed();
             bool fin = false;
-            bool devEext = false;
+            bool devExt = false;
             do
             {
                 bool proc = false;
@@ -744,7 +744,7 @@ namespace FCPLibrary
                     else if (state.commad == CommandState.Commad.DEVEXT)
                     {
                         state.commad = CommandState.Commad.NONE;
-                        devEext = true;
+                        devExt = true;
                     }
                 }
                 else if (state.commad == CommandState.Commad.GETLST)
@@ -817,7 +817,7 @@ namespace FCPLibrary
                     fin = true;
                 }
             } while (!fin);
-            return devEext; //Oznaczenie konieczności opuszczenia stanu RX po zakończeniu procesowania DEVEXT
+            return devExt; //Oznaczenie konieczności opuszczenia stanu RX po zakończeniu procesowania DEVEXT
         }
 
 
@@ -1301,26 +1301,26 @@ namespace FCPLibrary
                         // In the long format a line feed can end the name before NameSize*2
                         // characters, so the name is cut there and NameSize is rewritten to the
                         // real count.
-                        bool foundCommend = false;
-                        int indexComm=0;
+                        bool foundLineFeed = false;
+                        int lineFeedIndex=0;
                         for (int i = 0; i < removeCount; i++)
                         {
                             if(filRecord[i]==0x0A)
                             {
-                                foundCommend = true;
-                                indexComm = i;
+                                foundLineFeed = true;
+                                lineFeedIndex = i;
                                 break;
                             }
                             processFileName[processFileNameIndex] = filRecord[i];
                             processFileNameIndex++;
                         }
-                        if (foundCommend == false)
+                        if (foundLineFeed == false)
                             filRecord.RemoveRange(0, removeCount);
-                        if (foundCommend == true)
+                        if (foundLineFeed == true)
                         {
                             // The line feed is removed together with the name characters before
                             // it, so the next record starts after it.
-                            filRecord.RemoveRange(0, indexComm+1);
+                            filRecord.RemoveRange(0, lineFeedIndex+1);
                             processFileDataLState = 0;
                             List<byte> nameConverted = new List<byte>();
                             // Only the characters actually received are converted, in pairs; for

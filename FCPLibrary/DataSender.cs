@@ -170,11 +170,11 @@ namespace FCPLibrary
             for (int i = 0; i < fileInf.Name.Length; i++)
             {
                 int val = fileInf.Name[i];
-                String a = val.ToString("X2");
+                String hex = val.ToString("X2");
 
-                buff[index] = (byte)(a[0]);
+                buff[index] = (byte)(hex[0]);
                 index++;
-                buff[index] = (byte)(a[1]);
+                buff[index] = (byte)(hex[1]);
                 index++;
             }
 
@@ -235,11 +235,11 @@ namespace FCPLibrary
             for (int i = 0; i < fileInf.Name.Length; i++)
             {
                 int val = fileInf.Name[i];
-                String a = val.ToString("X2");
+                String hex = val.ToString("X2");
 
-                buff[index] = (byte)(a[0]);
+                buff[index] = (byte)(hex[0]);
                 index++;
-                buff[index] = (byte)(a[1]);
+                buff[index] = (byte)(hex[1]);
                 index++;
             }
 

@@ -88,12 +88,12 @@ namespace FCPLibrary
         /// </summary>
         public String getSerial()
         {
-            StringBuilder a1 = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             for (int i = 0; i < serial.Length; i++)
             {
-                a1.Append((char)serial[i]);
+                sb.Append((char)serial[i]);
             }
-            return a1.ToString();
+            return sb.ToString();
         }
     }
 }

@@ -13,13 +13,13 @@ namespace FCPLibrary
     public class FileInf
     {
         public const int DH_GuidSize = 32;
-        public const int DH_DataSize = 19;
+        public const int DH_DateSize = 19;
         public const int DH_StatusSize = 4;
         public const int DH_TranlationSize = 8;
         public const int DH_NameLenSize = 2;
 
         public const int DH_GuidPos = 0;
-        public const int DH_DataPos = 33;
+        public const int DH_DatePos = 33;
         public const int DH_StatusPos = 53;
         public const int DH_TranlationPos = 58;
         public const int DH_NameLenPos = 67;
@@ -30,14 +30,14 @@ namespace FCPLibrary
         public const int DH_Size = 70;
 
         public const int DL_GuidSize = 32;
-        public const int DL_DataSize = 19;
+        public const int DL_DateSize = 19;
         public const int DL_StatusSize = 4;
         public const int DL_TranlationSize = 8;
         public const int DL_FileLenSize = 8;
         public const int DL_NameLenSize = 2;
 
         public const int DL_GuidPos = 0;
-        public const int DL_DataPos = 33;
+        public const int DL_DatePos = 33;
         public const int DL_StatusPos = 53;
         public const int DL_TranlationPos = 58;
         public const int DL_FileLenPos = 67;
@@ -122,33 +122,33 @@ namespace FCPLibrary
                 guid[i] = list[i];
             }
 
-            date = new byte[DH_DataSize];
-            for (int i = DH_DataPos; i < (DH_DataPos + DH_DataSize); i++)
+            date = new byte[DH_DateSize];
+            for (int i = DH_DatePos; i < (DH_DatePos + DH_DateSize); i++)
             {
-                date[i - DH_DataPos] = list[i];
+                date[i - DH_DatePos] = list[i];
             }
 
-            StringBuilder a = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             for (int i = DH_StatusPos; i < (DH_StatusPos + DH_StatusSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
-            status = UInt16.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber); ;
+            status = UInt16.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber); ;
 
-            a = new StringBuilder();
+            sb = new StringBuilder();
             for (int i = DH_TranlationPos; i < (DH_TranlationPos + DH_TranlationSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
-            translateId = UInt32.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber); ;
+            translateId = UInt32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber); ;
 
-            a = new StringBuilder();
+            sb = new StringBuilder();
             for (int i = DH_NameLenPos; i < (DH_NameLenPos + DH_NameLenSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
             // Two hex digits give at most 255, so the value fits in a byte.
-            int len = (int)(Int32.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber));
+            int len = (int)(Int32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber));
             nameSize = (byte)(len);
             return FileInf.DH_Size;
         }
@@ -164,39 +164,39 @@ namespace FCPLibrary
                 guid[i] = list[i];
             }
 
-            date = new byte[DL_DataSize];
-            for (int i = DL_DataPos; i < (DL_DataPos + DL_DataSize); i++)
+            date = new byte[DL_DateSize];
+            for (int i = DL_DatePos; i < (DL_DatePos + DL_DateSize); i++)
             {
-                date[i - DL_DataPos] = list[i];
+                date[i - DL_DatePos] = list[i];
             }
 
-            StringBuilder a = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             for (int i = DL_StatusPos; i < (DL_StatusPos + DL_StatusSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
-            status = UInt16.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber);
+            status = UInt16.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
 
-            a = new StringBuilder();
+            sb = new StringBuilder();
             for (int i = DL_TranlationPos; i < (DL_TranlationPos + DL_TranlationSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
-            translateId = UInt32.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber);
+            translateId = UInt32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
 
-            a = new StringBuilder();
+            sb = new StringBuilder();
             for (int i = DL_FileLenPos; i < (DL_FileLenPos + DL_FileLenSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
-            size = UInt32.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber);
+            size = UInt32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
 
-            a = new StringBuilder();
+            sb = new StringBuilder();
             for (int i = DL_NameLenPos; i < (DL_NameLenPos + DL_NameLenSize); i++)
             {
-                a.Append((char)list[i]);
+                sb.Append((char)list[i]);
             }
-            int len =(int)(Int32.Parse(a.ToString(), System.Globalization.NumberStyles.HexNumber));
+            int len =(int)(Int32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber));
             nameSize = (byte)(len);
             return FileInf.DL_Size;
         }
@@ -226,37 +226,37 @@ namespace FCPLibrary
         /// </summary>
         public override string ToString()
         {
-            StringBuilder a = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             if (translated)
             {
-                a.Append(translation);
-                a.Append("[");
+                sb.Append(translation);
+                sb.Append("[");
             }
             for (int i = 0; i < nameSize ; i++)
             {
-                a.Append(name[i].ToString("X2"));
+                sb.Append(name[i].ToString("X2"));
             }
             if (translated)
             {
-                a.Append("]");
+                sb.Append("]");
             }
 
-            a.Append(" [ ns:");
-            a.Append(nameSize.ToString("X2"));
-            a.Append(" st: ");
-            a.Append(status.ToString("X4"));
-            a.Append(" ti: ");
-            a.Append(translateId.ToString("X8"));
-            a.Append(" s: ");
-            a.Append(size.ToString("X8"));
-            a.Append(" ");
+            sb.Append(" [ ns:");
+            sb.Append(nameSize.ToString("X2"));
+            sb.Append(" st: ");
+            sb.Append(status.ToString("X4"));
+            sb.Append(" ti: ");
+            sb.Append(translateId.ToString("X8"));
+            sb.Append(" s: ");
+            sb.Append(size.ToString("X8"));
+            sb.Append(" ");
             for (int i = 0; i < guid.Length ; i++)
             {
-                a.Append((char)guid[i]);
+                sb.Append((char)guid[i]);
             }            
-            a.Append(" ]");
+            sb.Append(" ]");
 
-            return a.ToString();
+            return sb.ToString();
         }
 
 

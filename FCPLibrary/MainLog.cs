@@ -48,21 +48,21 @@ namespace FCPLibrary
                         try
                         {
                             DateTime thisDay = DateTime.Now;
-                            String a = thisDay.ToString();
+                            String timestamp = thisDay.ToString();
 
                             // The file is created on the first write and appended to after that.
                             if (!File.Exists(path))
                             {
                                 using (StreamWriter sw = File.CreateText(path))
                                 {
-                                    sw.WriteLine(a + " : " + text);
+                                    sw.WriteLine(timestamp + " : " + text);
                                 }
                             }
                             else
                             {
                                 using (StreamWriter sw = File.AppendText(path))
                                 {
-                                    sw.WriteLine(a + " : " + text);
+                                    sw.WriteLine(timestamp + " : " + text);
                                 }
                             }
                         }
@@ -87,11 +87,11 @@ namespace FCPLibrary
                         try
                         {
                             DateTime thisDay = DateTime.Now;
-                            String a = thisDay.ToString();
+                            String timestamp = thisDay.ToString();
 
                             // Builds one line in the form "EX text : nb source target message
                             // stacktrace".
-                            String b = "EX " + text +
+                            String entry = "EX " + text +
                                 " : " + nb.ToString() + " " +
                                 exception.Source + " " +
                                 exception.TargetSite.ToString() + " " +
@@ -103,14 +103,14 @@ namespace FCPLibrary
                             {
                                 using (StreamWriter sw = File.CreateText(path))
                                 {
-                                    sw.WriteLine(a + " : " + b);
+                                    sw.WriteLine(timestamp + " : " + entry);
                                 }
                             }
                             else
                             {
                                 using (StreamWriter sw = File.AppendText(path))
                                 {
-                                    sw.WriteLine(a + " : " + b);
+                                    sw.WriteLine(timestamp + " : " + entry);
                                 }
                             }
                         }

@@ -97,7 +97,7 @@ namespace MelleZo {
             long index = 0;
             bool endFile = false;
 
-            StreamWriter swrf = new StreamWriter(PathManager.interialFile(file.getGuid()));
+            StreamWriter writer = new StreamWriter(PathManager.interialFile(file.getGuid()));
             // Splits the data into chunks for the translator. 0xFF ends a line and is written as
             // CRLF, and 0x00 bytes are remembered as break points. When a chunk reaches
             // maxLineSize, it is cut at the last 0x00 if there is one, and otherwise at the
@@ -108,7 +108,7 @@ namespace MelleZo {
                     //write
                     if ( beginIndex < index ) {
                         char[] written = backTranslator(beginIndex, (data.Length - 1), data);
-                        swrf.Write(written, 0, written.Length);
+                        writer.Write(written, 0, written.Length);
                     }
                 } else {
                     if ( lineSize >= maxLineSize ) {
@@ -116,7 +116,7 @@ namespace MelleZo {
                             long lastBrk = lineBreakIndex[lineBreakIndex.Count - 1];
                             //write from beginIndex to lastBrk;
                             char[] written = backTranslator(beginIndex, lastBrk, data);
-                            swrf.Write(written, 0, written.Length);
+                            writer.Write(written, 0, written.Length);
                             beginIndex = lastBrk + 1;
                             // Rewinds to the break. index++ at the bottom then moves to beginIndex,
                             // so that byte is checked for 0xFF or 0x00 like any other.
@@ -127,7 +127,7 @@ namespace MelleZo {
                         } else {
                             //write from beginIndex to index;
                             char[] written = backTranslator(beginIndex, index - 1, data);
-                            swrf.Write(written, 0, written.Length);
+                            writer.Write(written, 0, written.Length);
                             lineBreakIndex.Clear();
                             // The byte at index starts the next chunk; index++ at the bottom
                             // brings it back to be checked.
@@ -139,9 +139,9 @@ namespace MelleZo {
                         if ( data[index] == 0xFF ) {
                             //write from beginIndex to index;
                             char[] written = backTranslator(beginIndex, index - 1, data);
-                            swrf.Write(written, 0, written.Length);
-                            swrf.Write('\r');
-                            swrf.Write('\n');
+                            writer.Write(written, 0, written.Length);
+                            writer.Write('\r');
+                            writer.Write('\n');
                             lineBreakIndex.Clear();
                             beginIndex = index + 1;
                             lineSize = 0;
@@ -155,7 +155,7 @@ namespace MelleZo {
             } while ( !endFile );
 
 
-            swrf.Close();
+            writer.Close();
             return true;
         }
 
@@ -222,11 +222,11 @@ namespace MelleZo {
                     // Drops the terminating 0 and any stripped prefix; characters are copied from
                     // startWr, just after the prefix.
                     long writeSize = (long)countU16(translated) - 1 - startWr;
-                    char[] data2 = new char[writeSize];
+                    char[] chars = new char[writeSize];
                     for ( long i = 0; i < writeSize; i++ ) {
-                        data2[i] = (char)translated[startWr + i];
+                        chars[i] = (char)translated[startWr + i];
                     }
-                    return data2;
+                    return chars;
 
                 }
             }

@@ -307,14 +307,14 @@ namespace MelleZo
 
             }
 
-            StreamReader dF = new StreamReader(PathManager.interialFile(file.getGuid()));
-            FileStream pf = new FileStream(PathManager.translatedFile(file.getGuid()), FileMode.Create);
-            BinaryWriter bw = new BinaryWriter(pf);
+            StreamReader reader = new StreamReader(PathManager.interialFile(file.getGuid()));
+            FileStream stream = new FileStream(PathManager.translatedFile(file.getGuid()), FileMode.Create);
+            BinaryWriter bw = new BinaryWriter(stream);
 
             String data;
             bool first = true;
 
-            while ((data = dF.ReadLine()) != null)
+            while ((data = reader.ReadLine()) != null)
             {
                 if (data.Length > 0)
                 {
@@ -343,9 +343,9 @@ namespace MelleZo
             }
 
 
-            dF.Close();
+            reader.Close();
             bw.Close();
-            pf.Close();
+            stream.Close();
 
 
             return true;

@@ -93,13 +93,13 @@ namespace MelleZo
                         else if (string.Compare(element, IdTag, true) == 0)
                         {
                             String data = reader.ReadString();
-                            int tva = 0;
+                            int value = 0;
 
                             // Unparsable numbers become 0, so two bad ids would collide on table
                             // 0.
-                            if (int.TryParse(data, out tva))
+                            if (int.TryParse(data, out value))
                             {
-                                cTable.ID = tva;
+                                cTable.ID = value;
                             }
                             else
                             {
@@ -109,11 +109,11 @@ namespace MelleZo
                         else if (string.Compare(element, ComputerIdTag, true) == 0)
                         {
                             String data = reader.ReadString();
-                            int tva = 0;
+                            int value = 0;
 
-                            if (int.TryParse(data, out tva))
+                            if (int.TryParse(data, out value))
                             {
-                                cTable.ComputerID = tva;
+                                cTable.ComputerID = value;
                             }
                             else
                             {
@@ -147,11 +147,11 @@ namespace MelleZo
                         else if (string.Compare(element, OptionTag, true) == 0)
                         {
                             String data = reader.ReadString();
-                            int tva = 0;
+                            int value = 0;
 
-                            if (int.TryParse(data, out tva))
+                            if (int.TryParse(data, out value))
                             {
-                                cTable.Option = tva;
+                                cTable.Option = value;
                             }
                             else
                             {
@@ -161,11 +161,11 @@ namespace MelleZo
                         else if (string.Compare(element, SettingsTag, true) == 0)
                         {
                             String data = reader.ReadString();
-                            int tva = 0;
+                            int value = 0;
 
-                            if (int.TryParse(data, out tva))
+                            if (int.TryParse(data, out value))
                             {
-                                cTable.Settings = tva;
+                                cTable.Settings = value;
                             }
                             else
                             {

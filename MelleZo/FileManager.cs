@@ -41,9 +41,9 @@ namespace MelleZo
         /// </summary>
         public bool isGuidOnList(InterialFile file)
         {
-            for (int iii = 0; iii < fileList.Count; iii++)
+            for (int i = 0; i < fileList.Count; i++)
             {
-                if (string.Compare(fileList[iii].getGuid(), file.getGuid(), true) == 0)
+                if (string.Compare(fileList[i].getGuid(), file.getGuid(), true) == 0)
                 {
                     return true;
                 }
@@ -68,18 +68,18 @@ namespace MelleZo
             {
                 System.IO.File.Delete(PathManager.interialFile(file.getGuid()));
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 11, sss);
+                FCPControler.getInstance()?.log("FiM", 11, e);
             }
 
             try
             {
                 System.IO.File.Delete(PathManager.translatedFile(file.getGuid()));
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 12, sss);
+                FCPControler.getInstance()?.log("FiM", 12, e);
             }
 
 
@@ -87,9 +87,9 @@ namespace MelleZo
             {
                 System.IO.File.Copy(temp_path, PathManager.translatedFile(file.getGuid()));
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 13, sss);
+                FCPControler.getInstance()?.log("FiM", 13, e);
             }
 
             IBackTranslator backtranslator = null;
@@ -109,9 +109,9 @@ namespace MelleZo
 
 
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 0, sss);
+                FCPControler.getInstance()?.log("FiM", 0, e);
             }
             fileList.Add(file);
             DBManager.getInstance().add(file);
@@ -121,9 +121,9 @@ namespace MelleZo
             {
                 backtranslator.close();
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 1, sss);
+                FCPControler.getInstance()?.log("FiM", 1, e);
             }
 
 
@@ -174,7 +174,7 @@ namespace MelleZo
             string namewithoutext = Path.GetFileNameWithoutExtension(name);
             string extenstion = Path.GetExtension(name);
             long nr = 0;
-            bool allowextens = false;
+            bool found = false;
             string newname = "";
             do
             {
@@ -184,11 +184,11 @@ namespace MelleZo
                 if (checkFileNameExist(newnametemp) == false)
                 {
                     newname = newnametemp;
-                    allowextens = true;
+                    found = true;
 
                 }
 
-            } while (allowextens == false);
+            } while (found == false);
 
 
             return addNewFile(path, translatorID, newname);
@@ -214,11 +214,11 @@ namespace MelleZo
                 lastwrite = System.IO.File.GetLastWriteTime(path);
                 creation = System.IO.File.GetCreationTime(path);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
                 lastwrite = DateTime.Now;
                 creation = DateTime.Now;
-                FCPControler.getInstance()?.log("FiM", 14, sss);
+                FCPControler.getInstance()?.log("FiM", 14, e);
             }
 
 
@@ -228,9 +228,9 @@ namespace MelleZo
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(path);
                 filelenght = fileinfo.Length;
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 2, sss);
+                FCPControler.getInstance()?.log("FiM", 2, e);
             }
 
 
@@ -257,9 +257,9 @@ namespace MelleZo
             {
                 System.IO.File.Copy(path, interialpath);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 3, sss);
+                FCPControler.getInstance()?.log("FiM", 3, e);
             }
 
 
@@ -278,9 +278,9 @@ namespace MelleZo
                     translator = TranslatorBuilder.getInstance().getTranslator(translatorID);
                 }
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 4, sss);
+                FCPControler.getInstance()?.log("FiM", 4, e);
             }
 
             try
@@ -290,11 +290,11 @@ namespace MelleZo
                 byte[] translatedname = translator.translateText(file.Name);
                 file.setTranslatedName(translatedname);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
                 file.setTranslatedName(new byte[] { 0 });
 
-                FCPControler.getInstance()?.log("FiM", 5, sss);
+                FCPControler.getInstance()?.log("FiM", 5, e);
             }
 
 
@@ -307,9 +307,9 @@ namespace MelleZo
             {
                 translator.close();
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 15, sss);
+                FCPControler.getInstance()?.log("FiM", 15, e);
             }
 
             return file;
@@ -327,9 +327,9 @@ namespace MelleZo
             {
                 System.IO.File.Copy(interialpath, path);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 6, sss);
+                FCPControler.getInstance()?.log("FiM", 6, e);
             }
         }
 
@@ -353,9 +353,9 @@ namespace MelleZo
                 System.IO.File.Delete(PathManager.interialFile(file.getGuid()));
                 System.IO.File.Delete(PathManager.translatedFile(file.getGuid()));
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 7, sss);
+                FCPControler.getInstance()?.log("FiM", 7, e);
             }
         }
 
@@ -396,18 +396,18 @@ namespace MelleZo
             {
                 System.IO.File.Delete(path);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 8, sss);
+                FCPControler.getInstance()?.log("FiM", 8, e);
             }
 
             try
             {
                 System.IO.File.Copy(PathManager.interialFile(file.getGuid()), path);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 9, sss);
+                FCPControler.getInstance()?.log("FiM", 9, e);
             }
 
             return path;
@@ -420,9 +420,9 @@ namespace MelleZo
             {
                 System.IO.File.Delete(path);
             }
-            catch (Exception sss)
+            catch (Exception e)
             {
-                FCPControler.getInstance()?.log("FiM", 10, sss);
+                FCPControler.getInstance()?.log("FiM", 10, e);
             }
 
 

@@ -22,11 +22,11 @@ namespace MelleZo
 
         public bool isGuid(InterialFile file)
         {
-            List<InterialFile> tempfile = FCPControler.getInstance().getFileListResult();
+            List<InterialFile> readerFiles = FCPControler.getInstance().getFileListResult();
 
-            for (int iii = 0; iii < tempfile.Count; iii++)
+            for (int i = 0; i < readerFiles.Count; i++)
             {
-                if (string.Compare(tempfile[iii].getGuid(), file.getGuid(), true) == 0)
+                if (string.Compare(readerFiles[i].getGuid(), file.getGuid(), true) == 0)
                 {
                     return true;
                 }

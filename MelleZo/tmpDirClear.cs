@@ -11,16 +11,16 @@ namespace MelleZo
         /// </summary>
         public static void Clear()
         {
-            string[] ss = Directory.GetFiles(PathManager.tmpFile(""));
-            foreach (string s in ss)
+            string[] files = Directory.GetFiles(PathManager.tmpFile(""));
+            foreach (string file in files)
             {
-                if (string.IsNullOrEmpty(s))
+                if (string.IsNullOrEmpty(file))
                 {
                     continue;
                 }
                 try
                 {
-                    File.Delete(s);
+                    File.Delete(file);
                 }
                 catch (Exception e) { }
             }
