@@ -49,12 +49,11 @@ namespace FCPLibrary
 
             // min is the shortest header length in the list; every table here is nine bytes, so it
             // comes out as 9. An empty list would throw at list[0].
-            int mn = list[0].size;
+            min = list[0].size;
             for(int i=0; i<list.Count; i++)
             {
-                if (list[i].size < mn) { mn = list[i].size; }
+                if (list[i].size < min) { min = list[i].size; }
             }
-            min = mn;
         }
         public int getMinCommandLen()
         {
@@ -104,8 +103,7 @@ namespace FCPLibrary
         /// </summary>
         public CommandName(CommandState state, byte[] name)
         {
-            int size = name.Length;
-            CommandNameCons(state, name, size);
+            CommandNameCons(state, name, name.Length);
         }
         /// <summary>
         /// size, not the array length, sets how many bytes decode compares.

@@ -125,8 +125,7 @@ namespace FCPLibrary
         {
             bool proc = false;
             Int32 validCount = 0;
-            CommandState cmd;
-            cmd = decoder.decode(dataList, ref validCount);
+            CommandState cmd = decoder.decode(dataList, ref validCount);
             if (cmd.commad != CommandState.Commad.NONE)
             {
                 state.commad = cmd.commad;
@@ -184,7 +183,6 @@ namespace FCPLibrary
                     System.Text.StringBuilder recLen = new System.Text.StringBuilder();
                     for (int i = 0; i < 8; i++)
                         recLen.Append((char)dataList[i]);
-                    recLen.Append("");
                     // The size is 8 ASCII hex digits, for example "0000012C" gives 300. A non-hex
                     // character makes Parse throw.
                     fileSize = UInt32.Parse(recLen.ToString(), System.Globalization.NumberStyles.HexNumber);
@@ -262,7 +260,6 @@ namespace FCPLibrary
                     System.Text.StringBuilder recLen = new System.Text.StringBuilder();
                     for (int i = 0; i < 4; i++)
                         recLen.Append((char)dataList[i]);
-                    recLen.Append("");
                     numberOfFiles = UInt16.Parse(recLen.ToString(), System.Globalization.NumberStyles.HexNumber);
                     dataList.RemoveRange(0, 4);
                     proc = true;
@@ -335,7 +332,6 @@ namespace FCPLibrary
                     System.Text.StringBuilder recLen = new System.Text.StringBuilder();
                     for (int i = 0; i < 4; i++)
                         recLen.Append((char)dataList[i]);
-                    recLen.Append("");
                     numberOfFiles = UInt16.Parse(recLen.ToString(), System.Globalization.NumberStyles.HexNumber);
                     dataList.RemoveRange(0, 4);
                     proc = true;
@@ -400,8 +396,7 @@ namespace FCPLibrary
             {
                 // The payload can arrive across several reads; pckSizeIndex counts the bytes taken
                 // so far, and only the remaining part is copied.
-                int size;
-                size = pckSize - pckSizeIndex;
+                int size = pckSize - pckSizeIndex;
                 if (dataList.Count < size)
                     size = dataList.Count;
                 filRecord.AddRange(dataList.GetRange(0, size));
@@ -486,8 +481,7 @@ namespace FCPLibrary
             }
             else if (subState == 1)
             {
-                int size;
-                size = pckSize - pckSizeIndex;
+                int size = pckSize - pckSizeIndex;
                 if (dataList.Count < size)
                     size = dataList.Count;
                 dataList.RemoveRange(0, size);
@@ -547,8 +541,7 @@ namespace FCPLibrary
             }
             else if (subState == 1)
             {
-                int size;
-                size = pckSize - pckSizeIndex;
+                int size = pckSize - pckSizeIndex;
                 if (dataList.Count < size)
                     size = dataList.Count;
                 filRecord.AddRange(dataList.GetRange(0, size));
@@ -633,8 +626,7 @@ namespace FCPLibrary
             }
             else if (subState == 1)
             {
-                int size;
-                size = pckSize - pckSizeIndex;
+                int size = pckSize - pckSizeIndex;
                 if (dataList.Count < size)
                     size = dataList.Count;
                 filRecord.AddRange(dataList.GetRange(0, size));
@@ -1330,8 +1322,7 @@ namespace FCPLibrary
                             {
                                 if(i+1<processFileNameIndex)
                                 {
-                                    byte c = toHex(processFileName[i], processFileName[i + 1]);
-                                    nameConverted.Add(c);
+                                    nameConverted.Add(toHex(processFileName[i], processFileName[i + 1]));
                                 }
                             }
                             file.NameSize = (byte)nameConverted.Count;

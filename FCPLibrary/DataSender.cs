@@ -86,7 +86,7 @@ namespace FCPLibrary
                 buffText[index] = guid[i];
                 index++;
             }
-            buffText[index] = (byte)125;
+            buffText[index] = 125;
             index++;
 
             CommandToSend toSend = new CommandToSend(buffText);
@@ -107,7 +107,7 @@ namespace FCPLibrary
                 index++;
             }
 
-            buffText[index] = (byte)125;
+            buffText[index] = 125;
             index++;
 
             CommandToSend toSend = new CommandToSend(buffText);
@@ -169,8 +169,7 @@ namespace FCPLibrary
             // buffer reserves 2 * NameSize.
             for (int i = 0; i < fileInf.Name.Length; i++)
             {
-                int val = fileInf.Name[i];
-                String hex = val.ToString("X2");
+                String hex = fileInf.Name[i].ToString("X2");
 
                 buff[index] = (byte)(hex[0]);
                 index++;
@@ -234,8 +233,7 @@ namespace FCPLibrary
 
             for (int i = 0; i < fileInf.Name.Length; i++)
             {
-                int val = fileInf.Name[i];
-                String hex = val.ToString("X2");
+                String hex = fileInf.Name[i].ToString("X2");
 
                 buff[index] = (byte)(hex[0]);
                 index++;
@@ -300,7 +298,7 @@ namespace FCPLibrary
             }
 
 
-            buffText[index] = (byte)125;
+            buffText[index] = 125;
             index++;
 
             CommandToSend toSend = new CommandToSend(buffText);

@@ -133,14 +133,14 @@ namespace FCPLibrary
             {
                 sb.Append((char)list[i]);
             }
-            status = UInt16.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber); ;
+            status = UInt16.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
 
             sb = new StringBuilder();
             for (int i = DH_TranlationPos; i < (DH_TranlationPos + DH_TranlationSize); i++)
             {
                 sb.Append((char)list[i]);
             }
-            translateId = UInt32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber); ;
+            translateId = UInt32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
 
             sb = new StringBuilder();
             for (int i = DH_NameLenPos; i < (DH_NameLenPos + DH_NameLenSize); i++)
@@ -148,8 +148,7 @@ namespace FCPLibrary
                 sb.Append((char)list[i]);
             }
             // Two hex digits give at most 255, so the value fits in a byte.
-            int len = (int)(Int32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber));
-            nameSize = (byte)(len);
+            nameSize = (byte)Int32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
             return FileInf.DH_Size;
         }
 
@@ -196,8 +195,7 @@ namespace FCPLibrary
             {
                 sb.Append((char)list[i]);
             }
-            int len =(int)(Int32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber));
-            nameSize = (byte)(len);
+            nameSize = (byte)Int32.Parse(sb.ToString(), System.Globalization.NumberStyles.HexNumber);
             return FileInf.DL_Size;
         }
 

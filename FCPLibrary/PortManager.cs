@@ -232,9 +232,6 @@ namespace FCPLibrary
 					closePortNoJoin();
 					bytes = 0;
 					breakIt = true;
-					if(!port.IsOpen)
-					{
-					}
 				}
 
 				if (bytes > 0)
@@ -251,9 +248,6 @@ namespace FCPLibrary
 						closePortNoJoin();
 						bytes = 0;
 						breakIt = true;
-						if (!port.IsOpen)
-						{
-						}
 					}
 					Array.Resize(ref inBuffer, bytes);
 					StringBuilder sb = new StringBuilder();
@@ -306,9 +300,6 @@ namespace FCPLibrary
 							closePortNoJoin();
 							bytes = 0;
 							breakIt = true;
-							if (!port.IsOpen)
-							{
-							}
 
 						}
 

@@ -53,8 +53,8 @@ namespace MelleZo
                     {
                         // FileExist reads these static fields, so they must be set before the
                         // dialog is created.
-                        FileExist.fullpath = System.IO.Path.GetFullPath(file).ToString();
-                        FileExist.filename = System.IO.Path.GetFileName(file).ToString();
+                        FileExist.fullpath = System.IO.Path.GetFullPath(file);
+                        FileExist.filename = System.IO.Path.GetFileName(file);
 
                         FileExist fileexist = new FileExist();
                         fileexist.ShowDialog();
@@ -65,8 +65,7 @@ namespace MelleZo
 
                     else if (!FileManager.getInstance().checkFileNameExist(System.IO.Path.GetFileName(file)))
                     {
-                        TranslatorID trid = TranslationDicManager.DefaultID;
-                        FileManager.getInstance().addNewFile(file, trid); 
+                        FileManager.getInstance().addNewFile(file, TranslationDicManager.DefaultID);
                     }
 
 

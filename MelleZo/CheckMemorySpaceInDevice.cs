@@ -43,7 +43,7 @@ namespace MelleZo
         {
             float availablemb;
             long current = CurrentUsed();
-            availablemb = 100 - ((float)current*100 / (float)(warninglimit));
+            availablemb = 100 - ((float)current*100 / warninglimit);
             if (availablemb >= 100)
                 return (100).ToString();
             else

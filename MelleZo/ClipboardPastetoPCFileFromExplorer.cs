@@ -39,15 +39,14 @@ namespace MelleZo
                     {
                         // These statics must be set before the dialog is constructed, because the
                         // dialog takes its input from them.
-                        FileExist.fullpath = System.IO.Path.GetFullPath(s).ToString();
-                        FileExist.filename = System.IO.Path.GetFileName(s).ToString();
+                        FileExist.fullpath = System.IO.Path.GetFullPath(s);
+                        FileExist.filename = System.IO.Path.GetFileName(s);
                         FileExist FileExistDialog = new FileExist();
                         FileExistDialog.ShowDialog();
                     }
                     else if (!FileManager.getInstance().checkFileNameExist(System.IO.Path.GetFileName(s)))
                     {
-                        TranslatorID tid = TranslationDicManager.DefaultID;
-                        FileManager.getInstance().addNewFile(s, tid, "");
+                        FileManager.getInstance().addNewFile(s, TranslationDicManager.DefaultID, "");
                     }
                 }
             }

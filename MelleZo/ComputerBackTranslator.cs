@@ -67,15 +67,15 @@ namespace MelleZo
         /// </summary>
         private char translateBraille(byte b)
         {
-            char c = (char)' ';
+            char c = ' ';
 
             if (b == 255)
             {
-                c = (char)'\n';
+                c = '\n';
             }
             else if (b == 0)
             {
-                c = (char)' ';
+                c = ' ';
             }
             else
             {
@@ -85,7 +85,7 @@ namespace MelleZo
                 }
                 else
                 {
-                    c = (char)' ';
+                    c = ' ';
                 }
             }
 
@@ -98,9 +98,7 @@ namespace MelleZo
 
             for (int i = 0; i < braille.Length; i++)
             {
-                byte b = braille[i];
-                char c = translateBraille(b);
-                text.Append(c);
+                text.Append(translateBraille(braille[i]));
             }
 
             return text.ToString();
@@ -147,9 +145,9 @@ namespace MelleZo
                 // A device line break becomes CRLF. translateBraille(byte) alone yields only "\n".
                 if (inBuffer[currPos] == 255)
                 {
-                    outBuffer[outBufferPos] = (char)'\r';
+                    outBuffer[outBufferPos] = '\r';
                     outBufferPos++;
-                    outBuffer[outBufferPos] = (char)'\n';
+                    outBuffer[outBufferPos] = '\n';
                     outBufferPos++;
                     currPos++;
                 }

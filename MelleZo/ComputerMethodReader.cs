@@ -37,10 +37,8 @@ namespace MelleZo
             foreach (TranslateTable table in tables)
             {
                 int id = table.ID;
-                string f1 = "t" + id.ToString("X2") + "t.txt";
-                string f2 = "t" + id.ToString("X2") + "b.txt";
-                table.File1T = f1;
-                table.File1B = f2;
+                table.File1T = "t" + id.ToString("X2") + "t.txt";
+                table.File1B = "t" + id.ToString("X2") + "b.txt";
             }
         }
 
@@ -59,7 +57,7 @@ namespace MelleZo
                 {
                     if (reader.IsStartElement())
                     { 
-                        string name = reader.Name.ToString();
+                        string name = reader.Name;
 
                         if (String.Compare(name, LangTag, true) == 0)
                         {

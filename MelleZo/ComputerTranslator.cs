@@ -133,8 +133,7 @@ namespace MelleZo
             }
             else
             {
-                byte[] empty = new Byte[0];
-                File.WriteAllBytes(PathManager.translatedFile(file.getGuid()), empty);
+                File.WriteAllBytes(PathManager.translatedFile(file.getGuid()), new byte[0]);
             }
 
             return true;
@@ -151,7 +150,7 @@ namespace MelleZo
 
             if (c == '\n')
             {
-                result = (byte)255;
+                result = 255;
             }
             else if (c == ' ')
             {
@@ -181,9 +180,7 @@ namespace MelleZo
             
             for (int i = 0; i < text.Length; i++)
             {
-                char c = text[i];
-                byte b = translateChar(c);
-                inBuffer[i] = b;
+                inBuffer[i] = translateChar(text[i]);
             }
 
             return inBuffer;

@@ -195,10 +195,10 @@ namespace MelleZo {
                     // In grade1 mode, four fixed code units are prepended. A matching four-unit
                     // prefix is stripped from the output below.
                     data = new UInt16[size + 5];
-                    data[0] = (UInt16)0x1C;
-                    data[1] = (UInt16)0x67;
-                    data[2] = (UInt16)0x31;
-                    data[3] = (UInt16)0x1F;
+                    data[0] = 0x1C;
+                    data[1] = 0x67;
+                    data[2] = 0x31;
+                    data[3] = 0x1F;
                     startIndex = 4;
                 } else {
                     data = new UInt16[size + 1];
@@ -221,7 +221,7 @@ namespace MelleZo {
                     }
                     // Drops the terminating 0 and any stripped prefix; characters are copied from
                     // startWr, just after the prefix.
-                    long writeSize = (long)countU16(translated) - 1 - startWr;
+                    long writeSize = countU16(translated) - 1 - startWr;
                     char[] chars = new char[writeSize];
                     for ( long i = 0; i < writeSize; i++ ) {
                         chars[i] = (char)translated[startWr + i];

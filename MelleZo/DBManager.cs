@@ -181,7 +181,6 @@ namespace MelleZo {
         }
 
         public void removeFile(InterialFile file) {
-            String guid = file.getGuid().ToLower();
             SQLiteConnection cnn = new SQLiteConnection("Data Source=" + PathManager.dbPath(dbName) + ";Version=3;");
             cnn.Open();
 

@@ -70,7 +70,7 @@ namespace MelleZo
                 {
                     if (reader.IsStartElement())
                     {
-                        String element = reader.Name.ToString();
+                        String element = reader.Name;
 
                         // Each Lang start closes the previous table. Tag names are compared
                         // case-insensitively.

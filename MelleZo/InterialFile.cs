@@ -162,8 +162,7 @@ namespace MelleZo
             // Missing or non-numeric parts stay 0, so fewer than six segments throws
             // IndexOutOfRangeException and a zero month or day throws ArgumentOutOfRangeException.
             // For example "2023-05-07 14:03:09" splits into 2023, 5, 7, 14, 3, 9.
-            DateTime datetime = new DateTime(digit[0], digit[1], digit[2], digit[3], digit[4], digit[5]);
-            return datetime;
+            return new DateTime(digit[0], digit[1], digit[2], digit[3], digit[4], digit[5]);
         }
 
         #endregion
@@ -205,8 +204,7 @@ namespace MelleZo
             fileName.Name = orginalName;
 
             // The hex text here is the form written by getTranslatedName, so the two round-trip.
-            byte[] translation = stringToByte(translationName);
-            fileName.Translated = translation;
+            fileName.Translated = stringToByte(translationName);
 
             this.creationDate = strToTime(creationDate);
             this.modificationDate = strToTime(modificationDate);
@@ -274,10 +272,9 @@ namespace MelleZo
 
             for (int i =0; i < fileName.Translated.Length; i++)
             {
-                int v = fileName.Translated[i];
                 // Two uppercase hex digits per byte, so { 0x0A, 0x1F } becomes "0A1F". The string
                 // is twice the array length.
-                str.Append(v.ToString("X2"));
+                str.Append(fileName.Translated[i].ToString("X2"));
             }
 
             return str.ToString();

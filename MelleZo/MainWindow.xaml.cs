@@ -181,7 +181,7 @@ namespace MelleZo
         {
             portState = state;
             portName = port;
-            FCPControler.getInstance().log("deviceStateEvent " + state.ToString() + port.ToString());
+            FCPControler.getInstance().log("deviceStateEvent " + state.ToString() + port);
             if (state == false)
             {
                 connect_btn.Dispatcher.BeginInvoke(
@@ -776,9 +776,9 @@ namespace MelleZo
                     {
                         foreach (InterialFile itm in SelItemPCList)
                         {
-                            string content = File.ReadAllText(PathManager.interialFile(itm.getGuid().ToString()));
+                            string content = File.ReadAllText(PathManager.interialFile(itm.getGuid()));
                             Preview previewWindow = new Preview();
-                            previewWindow.Read(content, itm.Name.ToString());
+                            previewWindow.Read(content, itm.Name);
                             previewWindow.ShowDialog();
                             // Only the first marked item is shown. The check above already limits
                             // the list to one item.
@@ -790,9 +790,9 @@ namespace MelleZo
                 {
                     try
                     {
-                        string content = File.ReadAllText(PathManager.interialFile(SingleSelectedItem.getInstance().SelectedItem(Listview_PCFile).getGuid().ToString()));
+                        string content = File.ReadAllText(PathManager.interialFile(SingleSelectedItem.getInstance().SelectedItem(Listview_PCFile).getGuid()));
                         Preview previewWindow = new Preview();
-                        previewWindow.Read(content, SingleSelectedItem.getInstance().SelectedItem(Listview_PCFile).Name.ToString());
+                        previewWindow.Read(content, SingleSelectedItem.getInstance().SelectedItem(Listview_PCFile).Name);
                         previewWindow.ShowDialog();
                     }catch { }
                 }
@@ -935,14 +935,14 @@ namespace MelleZo
                     {
                         if (FileManager.getInstance().isGuidOnList(itm))
                             System.Windows.MessageBox.Show("File " + itm.Name + " with this ID already exists!", "Copy to PC", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
-                        else if (FileManager.getInstance().checkFileNameExist(itm.Name.ToString()))
+                        else if (FileManager.getInstance().checkFileNameExist(itm.Name))
                             System.Windows.MessageBox.Show("File " + itm.Name + " already exists!", "File exist", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                     }
 
                     // Only a file whose name and id are both new is downloaded.
                     foreach (InterialFile itm in SelItemBIList)
                     {
-                        if (!FileManager.getInstance().checkFileNameExist(itm.Name.ToString()) && !FileManager.getInstance().isGuidOnList(itm))
+                        if (!FileManager.getInstance().checkFileNameExist(itm.Name) && !FileManager.getInstance().isGuidOnList(itm))
                         {
                             sizebilist = 1;
                             this.Dispatcher.BeginInvoke(new Action(() => { CopyDialog.HowManyToSent = sizebilist; }));
@@ -959,7 +959,7 @@ namespace MelleZo
                         {
                             if (FileManager.getInstance().isGuidOnList(itm))
                                 System.Windows.MessageBox.Show("File " + itm.Name + " with this ID already exists!", "Copy to PC", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
-                            else if (FileManager.getInstance().checkFileNameExist(itm.Name.ToString()))
+                            else if (FileManager.getInstance().checkFileNameExist(itm.Name))
                                 System.Windows.MessageBox.Show("File " + itm.Name + " already exists!", "File exist", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                         }
 
@@ -967,7 +967,7 @@ namespace MelleZo
                             bool ifcontiue = false;
                             foreach (InterialFile itm in SelItemBIList)
                             {
-                                if (!FileManager.getInstance().checkFileNameExist(itm.Name.ToString()))
+                                if (!FileManager.getInstance().checkFileNameExist(itm.Name))
                                 {
                                     if (!FileManager.getInstance().isGuidOnList(itm))
                                     {
@@ -993,11 +993,11 @@ namespace MelleZo
                         {
                             System.Windows.MessageBox.Show("File " + SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name + " with this ID already exists!", "Copy to PC", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                         }
-                        else if (FileManager.getInstance().checkFileNameExist(SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name.ToString()))
+                        else if (FileManager.getInstance().checkFileNameExist(SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name))
                         {
                             System.Windows.MessageBox.Show("File " + SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name + " already exists!", "File exist", MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                         }
-                        else if (!FileManager.getInstance().checkFileNameExist(SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name.ToString()))
+                        else if (!FileManager.getInstance().checkFileNameExist(SingleSelectedItem.getInstance().SelectedItem(Listview_BIFile).Name))
                         {
                             ShowCopyDialog();			            
                             sizebilist = 1;
@@ -1284,7 +1284,7 @@ namespace MelleZo
                 InterialFile item = (InterialFile)Listview_PCFile.SelectedItem;
                 if (item != null)
                 {
-                    Details_Item details = new Details_Item(item.Name, item.Extension, item.FileSize.ToString(), item.getNoTranslatedPath().ToString(), item.getTranslatedPath().ToString(), item.ModificationDate);
+                    Details_Item details = new Details_Item(item.Name, item.Extension, item.FileSize.ToString(), item.getNoTranslatedPath(), item.getTranslatedPath(), item.ModificationDate);
                     details.Show();
                 }
                 else if (item == null)
@@ -1298,7 +1298,7 @@ namespace MelleZo
                 InterialFile item = (InterialFile)Listview_BIFile.SelectedItem;
                 if (item != null)
                 {
-                    Details_Item details = new Details_Item(item.Name, item.Extension, "-", item.getNoTranslatedPath().ToString(), item.getTranslatedPath().ToString(), item.ModificationDate);
+                    Details_Item details = new Details_Item(item.Name, item.Extension, "-", item.getNoTranslatedPath(), item.getTranslatedPath(), item.ModificationDate);
                     details.Show();
                 }
                 else if (item == null)
@@ -1371,11 +1371,10 @@ namespace MelleZo
                                 // raises is counted against the same total.
                                 sizebilist = howmanytosend;
                                 sizepclist = howmanytosend;
-                                TranslatorID translatorID = TranslationDicManager.DefaultID;
                                 this.Dispatcher.BeginInvoke(new Action(() => { CopyDialog.HowManyToSent = howmanytosend; }));
                                 // Each file is first added to the PC library and then sent to the
                                 // reader.
-                                InterialFile newFile = FileManager.getInstance().addNewFile(nextFile, translatorID, "");
+                                InterialFile newFile = FileManager.getInstance().addNewFile(nextFile, TranslationDicManager.DefaultID, "");
                                 AddtoBI(newFile);
                             }
                         }
@@ -1454,8 +1453,7 @@ namespace MelleZo
         private void AddtoPC(string fileadres)
         {
             // Add on PC
-            TranslatorID translatorID = TranslationDicManager.DefaultID;
-            InterialFile newFile = FileManager.getInstance().addNewFile(fileadres, translatorID, "");
+            FileManager.getInstance().addNewFile(fileadres, TranslationDicManager.DefaultID, "");
         }
 
         /// <summary>
@@ -1772,8 +1770,7 @@ namespace MelleZo
                             {
                                 if (!FileManager.getInstance().checkFileNameExist(Path.GetFileName(item)))
                                 {
-                                    TranslatorID translatorID = TranslationDicManager.DefaultID;
-                                    InterialFile newFile = FileManager.getInstance().addNewFile(item, translatorID, "");
+                                    InterialFile newFile = FileManager.getInstance().addNewFile(item, TranslationDicManager.DefaultID, "");
                                     howmanytosend++;
                                     // The batch size rises with each file queued, so the last
                                     // upload event closes the batch.

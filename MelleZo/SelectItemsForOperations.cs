@@ -72,8 +72,7 @@ namespace MelleZo
             {
                 
             }
-            ListViewItem elem = listview.ItemContainerGenerator.ContainerFromItem(listview.SelectedItem) as ListViewItem;
-            _item = elem;
+            _item = listview.ItemContainerGenerator.ContainerFromItem(listview.SelectedItem) as ListViewItem;
            
             // Nothing happens when the selected item has no generated container.
             if (_item != null)

@@ -29,7 +29,7 @@ namespace MelleZo
         /// </summary>
         private byte toLowel(byte b)
         {
-            if (b >= (byte)'A' && b <= (byte)'Z')
+            if (b >= 'A' && b <= 'Z')
             {
                 return (byte)(b + 32);
             }
@@ -92,8 +92,7 @@ namespace MelleZo
             }
             catch (System.Exception e) { }
 
-            byte[] content;
-            content = System.IO.File.ReadAllBytes(PathManager.interialFile(file.getGuid()));
+            byte[] content = System.IO.File.ReadAllBytes(PathManager.interialFile(file.getGuid()));
             long countPabgeChar = countPageChars(content);
 
             // Each form feed (12) grows from one byte to three, so this is the largest possible
@@ -160,8 +159,7 @@ namespace MelleZo
             }
             else
             {
-                byte[] empty = { };
-                System.IO.File.WriteAllBytes(PathManager.translatedFile(file.getGuid()), empty);
+                System.IO.File.WriteAllBytes(PathManager.translatedFile(file.getGuid()), new byte[0]);
             }
 
             return true;

@@ -91,7 +91,7 @@ namespace MelleZo
             this.Tag = ar[1];
             int high = ar[2];
             high = high << 8;
-            this.Table = (ushort)(high | (int)ar[3]);
+            this.Table = (ushort)(high | ar[3]);
         }
     }
 }
