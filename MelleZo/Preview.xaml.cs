@@ -30,7 +30,6 @@ namespace MelleZo
         public void Read(string content,string title)
         {
             lbtitle.Content = title;
-            FlowDocument doc = new FlowDocument();
             FlowDocument mcFlowDoc = new FlowDocument(new Paragraph() { Inlines = { content } });
             fdViewer.Document = mcFlowDoc;
         }

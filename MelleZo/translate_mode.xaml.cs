@@ -39,7 +39,7 @@ namespace MelleZo
             {
                 // Defaults are method 1, table 1, tag 0 and always ask. They are read back so both
                 // paths fill the fields the same way.
-                TranslateModeSerializer.getInstance().Serialize(1, 1, 0, true);
+                TranslateModeSerializer.getInstance().Serialize((int)TranslationDicManager.TranslateMethods.tm_Computer, 1, 0, true);
                 TranslateModeSerializer.getInstance().Deserialize();
                 this.sMethod = TranslateModeSerializer.getInstance().getSaveMethod();
                 this.sTable = TranslateModeSerializer.getInstance().getSaveTable();
