@@ -47,8 +47,7 @@ namespace FCPLibrary
                     {
                         try
                         {
-                            DateTime thisDay = DateTime.Now;
-                            String timestamp = thisDay.ToString();
+                            String timestamp = DateTime.Now.ToString();
 
                             // The file is created on the first write and appended to after that.
                             if (!File.Exists(path))
@@ -86,8 +85,7 @@ namespace FCPLibrary
                     {
                         try
                         {
-                            DateTime thisDay = DateTime.Now;
-                            String timestamp = thisDay.ToString();
+                            String timestamp = DateTime.Now.ToString();
 
                             // Builds one line in the form "EX text : nb source target message
                             // stacktrace".

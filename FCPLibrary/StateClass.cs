@@ -71,7 +71,6 @@ namespace FCPLibrary
 		/// </summary>
 		public bool setAction(CommandState action, bool block = false)
 		{
-			bool action_accepted = false;
 			bool breakit = false;
 			do
 			{
@@ -88,14 +87,12 @@ namespace FCPLibrary
 
 				if(breakit)
 				{
-					action_accepted = true;
 					break;
 				}
 
 
 				if(!block)
 				{
-					action_accepted = false;
 					break;
 				}
 

@@ -83,8 +83,7 @@ namespace MelleZo
                 if (cmr.check())
                 {
                     cmr.read();
-                    TranslateMethod method = cmr.getMethdod();
-                    this.methods.Add(method);
+                    this.methods.Add(cmr.getMethdod());
                 }
             }
             catch(System.Exception e)
@@ -100,8 +99,7 @@ namespace MelleZo
                 if (dmr.check())
                 {
                     dmr.read();
-                    TranslateMethod method = dmr.getMethdod();
-                    this.methods.Add(method);
+                    this.methods.Add(dmr.getMethdod());
                 }
             }
             catch (System.Exception e)

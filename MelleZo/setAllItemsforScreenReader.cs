@@ -52,9 +52,8 @@ namespace MelleZo
             }
             if(currentcolumn == 2)
             {
-                List<InterialFile> list2 = FCPControler.getInstance().getFileListResult();
                 int number = 0;
-                foreach (InterialFile file in list2)
+                foreach (InterialFile file in FCPControler.getInstance().getFileListResult())
                 {
                     try
                     {
@@ -96,9 +95,8 @@ namespace MelleZo
             }
             if (currentcolumn == 2)
             {
-                List<InterialFile> list2 = FCPControler.getInstance().getFileListResult();
                 int number = 0;
-                foreach (InterialFile file in list2)
+                foreach (InterialFile file in FCPControler.getInstance().getFileListResult())
                 {
                     try
                     {
